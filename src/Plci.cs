@@ -17,7 +17,7 @@ namespace RenbeTo.PlciDotNet
     /// Über PLCInterface kann die Verbindung zur Bridge eingerichtet/beendet werden.
     /// und die Dienste des PLCs gestartet werden.
     /// </summary>
-    public class Plci
+    public class Plci : IDisposable
     {
         #region Member Variables
 

@@ -1,0 +1,430 @@
+/*
+ * STAND-IN for the native bridge library PlciBridge.dll and the PLC behind it; it is not the
+ * real bridge. It is built by stubs/PlciBridge.targets with gcc into PlciBridge.dll.so, the
+ * name .NET on Linux loads for DllImport("PlciBridge.dll"), so that the library's code runs
+ * here. Its container parts (CString, CArray, CObject, the metadata parser) do the real work;
+ * the PLC is a plain in-process device, one per process, behind one mutex, that keeps its
+ * state (run state, boot project, files, variables, subscriptions, attributes) and computes
+ * every answer from it. See ../shared/DESIGN.md for the contract.
+ *
+ * Error sources (ErrorSource in PlciException.cs): 0 PlciError, 1 StdComError, 2 FileError.
+ * Error codes, one for each error case (AddCode in brackets):
+ *   1 StdComError  no PLC answers at that address and port (the port)
+ *   2 StdComError  a connection string not of the form tcp://host:port or udp://host:port
+ *   3 PlciError    StartPlc with a number that is no StartMode (the number)
+ *   4 PlciError    ActivateBootProject without a boot project
+ *   5 FileError    OpenRead or RemoveFile of a missing file, or its file removed while open
+ *   6 FileError    an unknown file handle, or one opened for the other direction (the handle)
+ *   7 PlciError    reading or subscribing to a variable never written (its position)
+ *   8 PlciError    names (or codes) and values differ in number
+ *   9 PlciError    an unknown subscription
+ *  10 PlciError    an unknown attribute code (the code)
+ *  11 PlciError    a write to a read-only attribute (the code)
+ *  12 PlciError    metadata: empty input
+ *  13 PlciError    metadata: an unknown KIND (the line)
+ *  14 PlciError    metadata: an indent that skips a level, or a second root (the line)
+ *  15 PlciError    metadata: an array without valid bounds (the line)
+ *  16 PlciError    metadata: a line without NAME or TYPE, an unknown option, or an
+ *                  elementary of an unknown IEC type (the line)
+ *  17 PlciError    metadata: GetMetaRoot before Init
+ */
+#include <arpa/inet.h>
+#include <pthread.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+
+enum { PLCI_ERROR, STD_COM_ERROR, FILE_ERROR };
+enum {
+    ERR_NO_ANSWER = 1, ERR_CONNECTION_STRING, ERR_START_MODE, ERR_NO_BOOT_PROJECT,
+    ERR_FILE_NOT_FOUND, ERR_FILE_HANDLE, ERR_UNKNOWN_VARIABLE, ERR_VALUE_COUNT,
+    ERR_UNKNOWN_SUBSCRIPTION, ERR_UNKNOWN_ATTRIBUTE, ERR_READ_ONLY_ATTRIBUTE,
+    ERR_META_EMPTY, ERR_META_KIND, ERR_META_INDENT, ERR_META_BOUNDS, ERR_META_LINE,
+    ERR_META_NOT_INIT
+};
+
+/* MetaElementType numbers, as in MetaElementType.cs; EncodingType numbers as in EncodingType.cs. */
+enum {
+    T_NONE, T_BOOL, T_CHAR, T_SBYTE, T_BYTE, T_INT16, T_UINT16, T_INT32, T_UINT32, T_INT64,
+    T_UINT64, T_FLOAT, T_DOUBLE, T_STRING, T_STRUCT, T_ARRAY
+};
+enum { ENC_UTF8, ENC_UTF16 };
+static const uint32_t type_sizes[] = { 0, 1, 1, 1, 1, 2, 2, 4, 4, 8, 8, 4, 8 };
+
+typedef struct { int32_t source, code, add; } ErrorData;
+
+/* ---- CString: bytes with their length, always followed by two NUL bytes ---- */
+
+typedef struct { char *data; int32_t len; } CString;
+
+static void cstring_set(CString *s, const void *bytes, int32_t len)
+{
+    char *data = malloc((size_t)len + 2);
+    if (len > 0)
+        memcpy(data, bytes, (size_t)len);
+    data[len] = data[len + 1] = 0;
+    free(s->data);
+    s->data = data;
+    s->len = len;
+}
+
+CString *CStringCreateInstance(void)
+{
+    CString *s = calloc(1, sizeof *s);
+    cstring_set(s, "", 0);
+    return s;
+}
+
+void CStringDisposeInstance(CString *s)
+{
+    if (s) {
+        free(s->data);
+        free(s);
+    }
+}
+
+void CStringSetString(CString *s, const char *value, int32_t len)
+{
+    if (s)
+        cstring_set(s, value, len);
+}
+
+void CStringGetString(const CString *s, const char **value, int32_t *len)
+{
+    *value = s ? s->data : "";
+    *len = s ? s->len : 0;
+}
+
+/* ---- CArray: elements of one MetaElementType; strings and objects are held as copies ---- */
+
+typedef struct { int kind; uint32_t count, cap; char *data; } CArray;
+typedef struct CObject { int type, encoding; unsigned char value[8]; CString text; CArray *array; } CObject;
+
+static void cobject_copy(CObject *dst, const CObject *src);
+static void cobject_clear(CObject *o);
+
+/* Arrays of CString hold T_STRING pointers; arrays of CObject count as arrays of structs. */
+static size_t elem_size(int kind)
+{
+    return kind == T_STRING || kind == T_STRUCT ? sizeof(void *) : type_sizes[kind];
+}
+
+static CArray *carray_new(int kind)
+{
+    CArray *a = calloc(1, sizeof *a);
+    a->kind = kind;
+    return a;
+}
+
+/* The element's value: the raw bytes of a number, else the CString or CObject itself. */
+static const void *carray_elem(const CArray *a, uint32_t i)
+{
+    if (!a || i >= a->count)
+        return NULL;
+    const char *slot = a->data + (size_t)i * elem_size(a->kind);
+    return a->kind == T_STRING || a->kind == T_STRUCT ? *(void *const *)slot : slot;
+}
+
+static int carray_push(CArray *a, const void *elem)
+{
+    if (!a || !elem)
+        return 0;
+    if (a->count == a->cap) {
+        a->cap = a->cap ? a->cap * 2 : 16;
+        a->data = realloc(a->data, a->cap * elem_size(a->kind));
+    }
+    char *slot = a->data + (size_t)a->count++ * elem_size(a->kind);
+    if (a->kind == T_STRING) {
+        CString *s = calloc(1, sizeof *s);
+        cstring_set(s, ((const CString *)elem)->data, ((const CString *)elem)->len);
+        *(CString **)slot = s;
+    } else if (a->kind == T_STRUCT) {
+        CObject *o = calloc(1, sizeof *o);
+        cobject_copy(o, elem);
+        *(CObject **)slot = o;
+    } else {
+        memcpy(slot, elem, elem_size(a->kind));
+    }
+    return 1;
+}
+
+static void carray_get(const CArray *a, uint32_t i, void *out, size_t size)
+{
+    const void *elem = carray_elem(a, i);
+    if (elem)
+        memcpy(out, elem, size);
+    else
+        memset(out, 0, size);
+}
+
+static void carray_free(CArray *a)
+{
+    if (!a)
+        return;
+    for (uint32_t i = 0; i < a->count; i++) {
+        void *elem = (void *)carray_elem(a, i);
+        if (a->kind == T_STRING)
+            CStringDisposeInstance(elem);
+        else if (a->kind == T_STRUCT) {
+            cobject_clear(elem);
+            free(elem);
+        }
+    }
+    free(a->data);
+    free(a);
+}
+
+static CArray *carray_copy(const CArray *src)
+{
+    CArray *a = carray_new(src->kind);
+    for (uint32_t i = 0; i < src->count; i++)
+        carray_push(a, carray_elem(src, i));
+    return a;
+}
+
+#define CARRAY_COMMON(Name, KIND)                                                                \
+    CArray *CArrayCreateInstance##Name(void) { return carray_new(KIND); }                        \
+    void CArrayDisposeInstance##Name(CArray *a) { carray_free(a); }                              \
+    uint32_t CArrayGetSize##Name(const CArray *a) { return a ? a->count : 0; }
+
+/* Numbers up to 32 bits come back as the result, 64-bit and floating ones through a pointer. */
+#define CARRAY_VALUE(Name, KIND, CType)                                                          \
+    CARRAY_COMMON(Name, KIND)                                                                    \
+    int32_t CArrayPushBack##Name(CArray *a, const CType *v) { return carray_push(a, v); }        \
+    CType CArrayGetElement##Name(const CArray *a, uint32_t i)                                    \
+    {                                                                                            \
+        CType v;                                                                                 \
+        carray_get(a, i, &v, sizeof v);                                                          \
+        return v;                                                                                \
+    }
+#define CARRAY_REF(Name, KIND, CType)                                                            \
+    CARRAY_COMMON(Name, KIND)                                                                    \
+    int32_t CArrayPushBack##Name(CArray *a, const CType *v) { return carray_push(a, v); }        \
+    void CArrayGetElement##Name(const CArray *a, uint32_t i, CType *v) { carray_get(a, i, v, sizeof *v); }
+
+/* A bool comes in as a 4-byte int and goes out as one byte. */
+CARRAY_COMMON(Boolean, T_BOOL)
+int32_t CArrayPushBackBoolean(CArray *a, const int32_t *v)
+{
+    uint8_t b = *v != 0;
+    return carray_push(a, &b);
+}
+uint8_t CArrayGetElementBoolean(const CArray *a, uint32_t i)
+{
+    uint8_t v;
+    carray_get(a, i, &v, sizeof v);
+    return v;
+}
+CARRAY_VALUE(Char, T_CHAR, uint8_t)
+CARRAY_VALUE(Byte, T_BYTE, uint8_t)
+CARRAY_VALUE(SByte, T_SBYTE, int8_t)
+CARRAY_VALUE(Int16, T_INT16, int16_t)
+CARRAY_VALUE(UInt16, T_UINT16, uint16_t)
+CARRAY_VALUE(Int32, T_INT32, int32_t)
+CARRAY_VALUE(UInt32, T_UINT32, uint32_t)
+CARRAY_REF(Int64, T_INT64, int64_t)
+CARRAY_REF(UInt64, T_UINT64, uint64_t)
+CARRAY_REF(Float, T_FLOAT, float)
+CARRAY_REF(Double, T_DOUBLE, double)
+
+CARRAY_COMMON(CString, T_STRING)
+int32_t CArrayPushBackCString(CArray *a, const CString *v) { return carray_push(a, v); }
+int32_t CArrayGetElementCString(const CArray *a, uint32_t i, CString *out)
+{
+    const CString *s = carray_elem(a, i);
+    if (!s || !out)
+        return 0;
+    cstring_set(out, s->data, s->len);
+    return 1;
+}
+
+CARRAY_COMMON(CObject, T_STRUCT)
+int32_t CArrayPushBackCObject(CArray *a, const CObject *v) { return carray_push(a, v); }
+int32_t CArrayGetElementCObject(const CArray *a, uint32_t i, CObject *out)
+{
+    const CObject *o = carray_elem(a, i);
+    if (!o || !out)
+        return 0;
+    cobject_copy(out, o);
+    return 1;
+}
+
+/* ---- CObject: one value, a string in its encoding, or an array ---- */
+
+static void cobject_clear(CObject *o)
+{
+    free(o->text.data);
+    carray_free(o->array);
+    memset(o, 0, sizeof *o);
+}
+
+static void cobject_copy(CObject *dst, const CObject *src)
+{
+    if (dst == src)
+        return;
+    cobject_clear(dst);
+    dst->type = src->type;
+    dst->encoding = src->encoding;
+    memcpy(dst->value, src->value, sizeof dst->value);
+    if (src->text.data)
+        cstring_set(&dst->text, src->text.data, src->text.len);
+    if (src->array)
+        dst->array = carray_copy(src->array);
+}
+
+static void cobject_set(CObject *o, int type, const void *value, size_t size)
+{
+    if (!o)
+        return;
+    cobject_clear(o);
+    o->type = type;
+    memcpy(o->value, value, size);
+}
+
+static int is_elementary(int type) { return type >= T_BOOL && type <= T_DOUBLE; }
+
+CObject *CObjectCreateInstance(void) { return calloc(1, sizeof(CObject)); }
+
+void CObjectDisposeInstance(CObject *o)
+{
+    if (o) {
+        cobject_clear(o);
+        free(o);
+    }
+}
+
+uint8_t CObjectIsElementary(const CObject *o) { return o && is_elementary(o->type); }
+uint8_t CObjectIsString(const CObject *o) { return o && o->type == T_STRING; }
+uint8_t CObjectIsValueType(const CObject *o) { return o && is_elementary(o->type); }
+uint8_t CObjectIsArray(const CObject *o) { return o && o->type == T_ARRAY; }
+uint8_t CObjectIsElementaryArray(const CObject *o) { return o && o->array && is_elementary(o->array->kind); }
+uint8_t CObjectIsStringArray(const CObject *o) { return o && o->array && o->array->kind == T_STRING; }
+/* Arrays of strings are held as arrays of CString pointers. */
+uint8_t CObjectIsStringPtrArray(const CObject *o) { return CObjectIsStringArray(o); }
+int32_t CObjectGetType(const CObject *o) { return o ? o->type : T_NONE; }
+int32_t CObjectGetArrayType(const CObject *o) { return o && o->array ? o->array->kind : T_NONE; }
+
+#define COBJECT_GET(Name, CType)                                                                 \
+    CType CObjectGetValue##Name(const CObject *o)                                                \
+    {                                                                                            \
+        CType v = 0;                                                                             \
+        if (o)                                                                                   \
+            memcpy(&v, o->value, sizeof v);                                                      \
+        return v;                                                                                \
+    }
+#define COBJECT_GET_REF(Name, CType)                                                             \
+    void CObjectGetValue##Name(const CObject *o, CType *v)                                       \
+    {                                                                                            \
+        if (o)                                                                                   \
+            memcpy(v, o->value, sizeof *v);                                                      \
+    }
+#define COBJECT_SET(Name, KIND, CType)                                                           \
+    void CObjectSetValue##Name(CObject *o, CType v) { cobject_set(o, KIND, &v, sizeof v); }
+
+/* A bool comes in as a 4-byte int and goes out as one byte; a char is one byte. */
+void CObjectSetValueBool(CObject *o, int32_t v)
+{
+    uint8_t b = v != 0;
+    cobject_set(o, T_BOOL, &b, sizeof b);
+}
+COBJECT_GET(Bool, uint8_t)
+COBJECT_SET(Char, T_CHAR, uint8_t)
+COBJECT_GET(Char, uint8_t)
+COBJECT_SET(Byte, T_BYTE, uint8_t)
+COBJECT_GET(Byte, uint8_t)
+COBJECT_SET(Int8, T_SBYTE, int8_t)
+COBJECT_GET(Int8, int8_t)
+COBJECT_SET(Int16, T_INT16, int16_t)
+COBJECT_GET(Int16, int16_t)
+COBJECT_SET(UInt16, T_UINT16, uint16_t)
+COBJECT_GET(UInt16, uint16_t)
+COBJECT_SET(Int32, T_INT32, int32_t)
+COBJECT_GET(Int32, int32_t)
+COBJECT_SET(UInt32, T_UINT32, uint32_t)
+COBJECT_GET(UInt32, uint32_t)
+COBJECT_SET(Int64, T_INT64, int64_t)
+COBJECT_GET_REF(Int64, int64_t)
+COBJECT_SET(UInt64, T_UINT64, uint64_t)
+COBJECT_GET_REF(UInt64, uint64_t)
+COBJECT_SET(Float, T_FLOAT, float)
+COBJECT_GET_REF(Float, float)
+COBJECT_SET(Double, T_DOUBLE, double)
+COBJECT_GET_REF(Double, double)
+
+static void cobject_set_text(CObject *o, const void *bytes, int32_t len, int32_t encoding)
+{
+    if (!o)
+        return;
+    cobject_clear(o);
+    o->type = T_STRING;
+    o->encoding = encoding;
+    cstring_set(&o->text, bytes, len);
+}
+
+void CObjectSetByteString(CObject *o, const char *value, int32_t len, int32_t encoding)
+{
+    cobject_set_text(o, value, len, encoding);
+}
+
+/* UTF-16 text is kept as its bytes; the two NUL bytes after them end it. */
+void CObjectSetString(CObject *o, const uint16_t *value)
+{
+    int32_t n = 0;
+    while (value && value[n])
+        n++;
+    cobject_set_text(o, value, n * 2, ENC_UTF16);
+}
+
+void CObjectGetByteString(const CObject *o, const char **value, int32_t *len)
+{
+    *value = o && o->text.data ? o->text.data : "";
+    *len = o && o->text.data ? o->text.len : 0;
+}
+
+void CObjectGetString(const CObject *o, const uint16_t **value)
+{
+    static const uint16_t empty = 0;
+    *value = o && o->text.data ? (const uint16_t *)o->text.data : &empty;
+}
+
+int32_t CObjectGetEncoding(const CObject *o) { return o ? o->encoding : ENC_UTF8; }
+int32_t CObjectGetArrayLength(const CObject *o) { return o && o->array ? (int32_t)o->array->count : 0; }
+
+/* SetArray keeps a copy of the given array; GetArray hands out a new copy that the caller
+   owns, empty when the object holds no array of that element type. */
+static CObject *cobject_set_array(CObject *o, const CArray *data)
+{
+    if (o && data) {
+        cobject_clear(o);
+        o->type = T_ARRAY;
+        o->array = carray_copy(data);
+    }
+    return o;
+}
+
+static CArray *cobject_get_array(const CObject *o, int kind)
+{
+    return o && o->array && o->array->kind == kind ? carray_copy(o->array) : carray_new(kind);
+}
+
+#define COBJECT_SET_ARRAY(Name)                                                                  \
+    CObject *CObjectSetArray##Name(CObject *o, const CArray *data) { return cobject_set_array(o, data); }
+#define COBJECT_ARRAY(Name, KIND)                                                                \
+    COBJECT_SET_ARRAY(Name)                                                                      \
+    CArray *CObjectGetArray##Name(const CObject *o) { return cobject_get_array(o, KIND); }
+
+COBJECT_ARRAY(Bool, T_BOOL)
+COBJECT_SET_ARRAY(Char)
+COBJECT_ARRAY(Byte, T_BYTE)
+COBJECT_ARRAY(Int8, T_SBYTE)
+COBJECT_ARRAY(Int16, T_INT16)
+COBJECT_ARRAY(UInt16, T_UINT16)
+COBJECT_ARRAY(Int32, T_INT32)
+COBJECT_ARRAY(UInt32, T_UINT32)
+COBJECT_ARRAY(Int64, T_INT64)
+COBJECT_ARRAY(UInt64, T_UINT64)
+COBJECT_ARRAY(Float, T_FLOAT)
+COBJECT_ARRAY(Double, T_DOUBLE)
+COBJECT_ARRAY(String, T_STRING)
+COBJECT_ARRAY(CObject, T_STRUCT)
