@@ -428,3 +428,275 @@ COBJECT_ARRAY(Float, T_FLOAT)
 COBJECT_ARRAY(Double, T_DOUBLE)
 COBJECT_ARRAY(String, T_STRING)
 COBJECT_ARRAY(CObject, T_STRUCT)
+
+/* ---- The PLC: one in-process device behind one mutex ---- */
+
+enum { PLC_PORT = 41100, TRANSFER_PACKET_SIZE = 1024, READ_ALL_LIMIT = 1 << 20 };
+enum { PLC_RUNNING = 3, PLC_STOP = 7 }; /* PlcState numbers */
+
+typedef struct { ErrorData error; int connected; } CPlci;
+typedef struct File { char *name; unsigned char *data; size_t len; struct File *next; } File;
+typedef struct Handle { int32_t id; char *name; size_t pos; int writing; struct Handle *next; } Handle;
+
+static struct {
+    int state, boot_project;
+    File *files;
+    Handle *handles;
+    int32_t last_handle;
+} device = { PLC_RUNNING, 1, NULL, NULL, 0 };
+
+static pthread_mutex_t device_mutex = PTHREAD_MUTEX_INITIALIZER;
+static pthread_mutex_t *lock_device(void)
+{
+    pthread_mutex_lock(&device_mutex);
+    return &device_mutex;
+}
+static void unlock_device(pthread_mutex_t **mutex) { pthread_mutex_unlock(*mutex); }
+/* Holds the device until the end of the enclosing block. */
+#define LOCK_DEVICE pthread_mutex_t *held __attribute__((cleanup(unlock_device), unused)) = lock_device()
+
+/* Sets the instance's error; gives 0, the result of a failed call. */
+static int fail(CPlci *p, int32_t source, int32_t code, int32_t add)
+{
+    if (p)
+        p->error = (ErrorData){ source, code, add };
+    return 0;
+}
+
+CPlci *CPlciCreateInstance(void) { return calloc(1, sizeof(CPlci)); }
+void CPlciDisposeInstance(CPlci *p) { free(p); }
+
+static uint8_t connect_to(CPlci *p, const char *host, unsigned long port)
+{
+    struct in_addr address;
+    if (!p)
+        return 0;
+    if (inet_pton(AF_INET, host, &address) != 1 || ((const uint8_t *)&address)[0] != 127 || port != PLC_PORT)
+        return fail(p, STD_COM_ERROR, ERR_NO_ANSWER, (int32_t)port);
+    p->connected = 1;
+    return 1;
+}
+
+uint8_t CPlciConnect(CPlci *p, const char *address, uint16_t port, uint16_t timeout)
+{
+    (void)timeout;
+    return connect_to(p, address, port);
+}
+
+uint8_t CPlciConnectStr(CPlci *p, const char *connection)
+{
+    char host[64], rest;
+    unsigned long port;
+    if ((strncmp(connection, "tcp://", 6) && strncmp(connection, "udp://", 6))
+        || sscanf(connection + 6, "%63[^:]:%lu%c", host, &port, &rest) != 2)
+        return fail(p, STD_COM_ERROR, ERR_CONNECTION_STRING, 0);
+    return connect_to(p, host, port);
+}
+
+void CPlciDisconnect(CPlci *p)
+{
+    if (p)
+        p->connected = 0;
+}
+
+void CPlciGetLastError(const CPlci *p, ErrorData *error)
+{
+    *error = p ? p->error : (ErrorData){ 0, 0, 0 };
+}
+
+void CPlciResetLastError(CPlci *p) { fail(p, 0, 0, 0); }
+
+/* A service is a token; the device behind it is the same for all. */
+static uint8_t get_service(const CPlci *p, void **service)
+{
+    *service = p && p->connected ? malloc(1) : NULL;
+    return *service != NULL;
+}
+
+/* ---- PlcControlService ---- */
+
+uint8_t PlcControlServiceGetService(const CPlci *p, void **service) { return get_service(p, service); }
+
+int32_t PlcControlServiceDelete(void *service)
+{
+    free(service);
+    return 0;
+}
+
+uint8_t PlcControlServiceStartPlc(CPlci *p, void *service, int32_t mode)
+{
+    (void)service;
+    LOCK_DEVICE;
+    if (mode < 1 || mode > 3) /* ColdStart, WarmStart, HotStart */
+        return fail(p, PLCI_ERROR, ERR_START_MODE, mode);
+    device.state = PLC_RUNNING;
+    return 1;
+}
+
+uint8_t PlcControlServiceStopPlc(CPlci *p, void *service)
+{
+    (void)p, (void)service;
+    LOCK_DEVICE;
+    device.state = PLC_STOP;
+    return 1;
+}
+
+uint8_t PlcControlServiceReset(CPlci *p, void *service)
+{
+    (void)p, (void)service;
+    LOCK_DEVICE;
+    device.state = PLC_RUNNING;
+    return 1;
+}
+
+uint8_t PlcControlServiceActivateBootProject(CPlci *p, void *service)
+{
+    (void)service;
+    LOCK_DEVICE;
+    if (!device.boot_project)
+        return fail(p, PLCI_ERROR, ERR_NO_BOOT_PROJECT, 0);
+    device.state = PLC_RUNNING;
+    return 1;
+}
+
+uint8_t PlcControlServiceDeleteBootProject(CPlci *p, void *service)
+{
+    (void)p, (void)service;
+    LOCK_DEVICE;
+    device.boot_project = 0;
+    return 1;
+}
+
+/* ---- FileService: files by name, open files by handle ---- */
+
+static File **file_find(const char *name)
+{
+    File **f = &device.files;
+    while (*f && strcmp((*f)->name, name))
+        f = &(*f)->next;
+    return f;
+}
+
+static Handle **handle_find(int32_t id)
+{
+    Handle **h = &device.handles;
+    while (*h && (*h)->id != id)
+        h = &(*h)->next;
+    return h;
+}
+
+static int32_t handle_open(const char *name, int writing)
+{
+    Handle *h = calloc(1, sizeof *h);
+    h->id = ++device.last_handle;
+    h->name = strdup(name);
+    h->writing = writing;
+    h->next = device.handles;
+    device.handles = h;
+    return h->id;
+}
+
+/* The file of an open handle for the given direction, or NULL with the error set. */
+static File *handle_file(CPlci *p, int32_t id, int writing, Handle **handle)
+{
+    *handle = *handle_find(id);
+    if (!*handle || (*handle)->writing != writing) {
+        fail(p, FILE_ERROR, ERR_FILE_HANDLE, id);
+        return NULL;
+    }
+    File *f = *file_find((*handle)->name);
+    if (!f)
+        fail(p, FILE_ERROR, ERR_FILE_NOT_FOUND, id);
+    return f;
+}
+
+uint8_t FileServiceGetService(const CPlci *p, void **service) { return get_service(p, service); }
+void FileServiceDelete(void *service) { free(service); }
+
+int32_t FileServiceOpenRead(CPlci *p, void *service, const char *name)
+{
+    (void)service;
+    LOCK_DEVICE;
+    if (!*file_find(name))
+        return fail(p, FILE_ERROR, ERR_FILE_NOT_FOUND, 0);
+    return handle_open(name, 0);
+}
+
+int32_t FileServiceOpenWrite(CPlci *p, void *service, const char *name)
+{
+    (void)p, (void)service;
+    LOCK_DEVICE;
+    File **f = file_find(name);
+    if (!*f) {
+        *f = calloc(1, sizeof **f);
+        (*f)->name = strdup(name);
+    }
+    (*f)->len = 0;
+    return handle_open(name, 1);
+}
+
+uint8_t FileServiceRead(CPlci *p, void *service, int32_t id, CArray **data, int32_t length)
+{
+    (void)service;
+    LOCK_DEVICE;
+    Handle *h;
+    File *f = handle_file(p, id, 0, &h);
+    if (!f)
+        return 0;
+    size_t n = h->pos < f->len ? f->len - h->pos : 0;
+    size_t limit = length > 0 ? (size_t)length : READ_ALL_LIMIT;
+    if (n > limit)
+        n = limit;
+    for (size_t i = 0; i < n; i++)
+        carray_push(*data, &f->data[h->pos + i]);
+    h->pos += n;
+    return h->pos >= f->len;
+}
+
+void FileServiceWrite(CPlci *p, void *service, int32_t id, const unsigned char *data, int32_t length)
+{
+    (void)service;
+    LOCK_DEVICE;
+    Handle *h;
+    File *f = handle_file(p, id, 1, &h);
+    if (!f || length <= 0)
+        return;
+    f->data = realloc(f->data, f->len + (size_t)length);
+    memcpy(f->data + f->len, data, (size_t)length);
+    f->len += (size_t)length;
+}
+
+void FileServiceClose(CPlci *p, void *service, int32_t id)
+{
+    (void)service;
+    LOCK_DEVICE;
+    Handle **h = handle_find(id), *closed = *h;
+    if (!closed) {
+        fail(p, FILE_ERROR, ERR_FILE_HANDLE, id);
+        return;
+    }
+    *h = closed->next;
+    free(closed->name);
+    free(closed);
+}
+
+void FileServiceRemoveFile(CPlci *p, void *service, const char *name)
+{
+    (void)service;
+    LOCK_DEVICE;
+    File **f = file_find(name), *removed = *f;
+    if (!removed) {
+        fail(p, FILE_ERROR, ERR_FILE_NOT_FOUND, 0);
+        return;
+    }
+    *f = removed->next;
+    free(removed->name);
+    free(removed->data);
+    free(removed);
+}
+
+uint32_t FileServiceGetTransferPaketSize(CPlci *p, void *service)
+{
+    (void)p, (void)service;
+    return TRANSFER_PACKET_SIZE;
+}

@@ -1,0 +1,29 @@
+// Connects to a PLC (the first argument, else 127.0.0.1), stops and starts it, writes a small
+// file and reads it back, then disconnects.
+using System;
+using System.Text;
+using RenbeTo.PlciDotNet;
+
+string address = args.Length > 0 ? args[0] : "127.0.0.1";
+using var plci = new Plci();
+plci.Connect(address);
+Console.WriteLine($"Connected to {plci.Address}:{plci.Port}");
+
+var control = plci.GetService<IPlcControlService>();
+control.StopPlc();
+Console.WriteLine("PLC stopped");
+control.StartPlc(StartMode.WarmStart);
+Console.WriteLine("PLC started (warm start)");
+
+var files = plci.GetService<IFileService>();
+byte[] text = Encoding.UTF8.GetBytes("Hello, PLC!");
+int handle = files.OpenWrite("example.txt");
+files.Write(handle, text);
+files.Close(handle);
+handle = files.OpenRead("example.txt");
+files.Read(handle, out byte[] read, 0);
+files.Close(handle);
+Console.WriteLine($"Wrote {text.Length} bytes to example.txt, read back: \"{Encoding.UTF8.GetString(read)}\"");
+
+plci.Disconnect();
+Console.WriteLine("Disconnected");
