@@ -1,5 +1,5 @@
 // Connects to a PLC (the first argument, else 127.0.0.1), stops and starts it, writes a small
-// file and reads it back, then disconnects.
+// file and reads it back, writes a variable and reads it back, then disconnects.
 using System;
 using System.Text;
 using RenbeTo.PlciDotNet;
@@ -24,6 +24,10 @@ handle = files.OpenRead("example.txt");
 files.Read(handle, out byte[] read, 0);
 files.Close(handle);
 Console.WriteLine($"Wrote {text.Length} bytes to example.txt, read back: \"{Encoding.UTF8.GetString(read)}\"");
+
+var data = plci.GetService<IDataAccessService>();
+data.WriteVariables(new[] { "Main.setpoint" }, new object[] { 21.5 });
+Console.WriteLine($"Wrote Main.setpoint = 21.5, read back: {data.ReadVariables(new[] { "Main.setpoint" })[0]}");
 
 plci.Disconnect();
 Console.WriteLine("Disconnected");

@@ -700,3 +700,106 @@ uint32_t FileServiceGetTransferPaketSize(CPlci *p, void *service)
     (void)p, (void)service;
     return TRANSFER_PACKET_SIZE;
 }
+
+/* ---- DataAccessService: variables by name, subscriptions to them ---- */
+
+typedef struct Variable { char *name; CObject value; struct Variable *next; } Variable;
+typedef struct Subscription { CArray *names; struct Subscription *next; } Subscription;
+static Variable *variables;
+static Subscription *subscriptions;
+
+static const char *name_at(const CArray *names, uint32_t i) { return ((const CString *)carray_elem(names, i))->data; }
+
+static Variable **variable_find(const char *name)
+{
+    Variable **v = &variables;
+    while (*v && strcmp((*v)->name, name))
+        v = &(*v)->next;
+    return v;
+}
+
+static Subscription **subscription_find(const Subscription *s)
+{
+    Subscription **found = &subscriptions;
+    while (*found && *found != s)
+        found = &(*found)->next;
+    return found;
+}
+
+/* Adds the current values of the named variables to values (if given); 0 with the error set
+   at a name never written. */
+static int read_variables(CPlci *p, const CArray *names, CArray *values)
+{
+    for (uint32_t i = 0; i < CArrayGetSizeCString(names); i++) {
+        Variable *v = *variable_find(name_at(names, i));
+        if (!v)
+            return fail(p, PLCI_ERROR, ERR_UNKNOWN_VARIABLE, (int32_t)i);
+        carray_push(values, &v->value);
+    }
+    return 1;
+}
+
+uint8_t DataAccessServiceGetService(const CPlci *p, void **service) { return get_service(p, service); }
+void DataAccessServiceDelete(void *service) { free(service); }
+
+void DataAccessServiceWriteVariables(CPlci *p, void *service, const CArray *names, const CArray *values)
+{
+    (void)service;
+    LOCK_DEVICE;
+    if (CArrayGetSizeCString(names) != CArrayGetSizeCObject(values)) {
+        fail(p, PLCI_ERROR, ERR_VALUE_COUNT, 0);
+        return;
+    }
+    for (uint32_t i = 0; i < names->count; i++) {
+        Variable **v = variable_find(name_at(names, i));
+        if (!*v) {
+            *v = calloc(1, sizeof **v);
+            (*v)->name = strdup(name_at(names, i));
+        }
+        cobject_copy(&(*v)->value, carray_elem(values, i));
+    }
+}
+
+void DataAccessServiceReadVariables(CPlci *p, void *service, const CArray *names, CArray *values)
+{
+    (void)service;
+    LOCK_DEVICE;
+    read_variables(p, names, values);
+}
+
+Subscription *DataAccessServiceCreateSubscription(CPlci *p, void *service, const CArray *names)
+{
+    (void)service;
+    LOCK_DEVICE;
+    if (!read_variables(p, names, NULL))
+        return NULL;
+    Subscription *s = calloc(1, sizeof *s);
+    s->names = carray_copy(names);
+    s->next = subscriptions;
+    subscriptions = s;
+    return s;
+}
+
+void DataAccessServiceGetResponse(CPlci *p, void *service, const Subscription *s, CArray *values)
+{
+    (void)service;
+    LOCK_DEVICE;
+    if (!*subscription_find(s))
+        fail(p, PLCI_ERROR, ERR_UNKNOWN_SUBSCRIPTION, 0);
+    else
+        read_variables(p, s->names, values);
+}
+
+void DataAccessServiceDestroySubscription(CPlci *p, void *service, Subscription *s)
+{
+    (void)service;
+    LOCK_DEVICE;
+    Subscription **found = subscription_find(s);
+    if (!*found) {
+        fail(p, PLCI_ERROR, ERR_UNKNOWN_SUBSCRIPTION, 0);
+        return;
+    }
+    *found = s->next;
+    carray_free(s->names);
+    free(s);
+}

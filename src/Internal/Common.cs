@@ -2,7 +2,9 @@ namespace RenbeTo.PlciDotNet.Internal
 {
     using System;
     using System.Collections;
+    using System.Collections.Generic;
     using System.Linq;
+    using System.Reflection;
 
     using RenbeTo.PlciDotNet.Exception;
 
@@ -96,6 +98,27 @@ namespace RenbeTo.PlciDotNet.Internal
         internal static CArray<T> GenericListToCArray<T>(object data)
         {
             return new CArray<T>(((IEnumerable)data).Cast<T>());
+        }
+
+
+        /// <summary>
+        /// Gives the values held by CObjects, each as the .NET type of its MetaElementType, an
+        /// array as a list of its element type.
+        /// </summary>
+        /// <param name="values">CObjects to read.</param>
+        /// <returns>The values, in order.</returns>
+        internal static IList<object> CObjectsToObjects(CArray<CObject> values)
+        {
+            List<object> result = new List<object>();
+            foreach (CObject value in values.CArrayToIList())
+            {
+                bool isArray = value.IsArray();
+                MetaElementType type = isArray ? value.GetMetaElementArrayType() : value.GetMetaElementType();
+                MethodInfo getter = typeof(CObject).GetMethod(isArray ? "GetArray" : "GetValue");
+                result.Add(getter.MakeGenericMethod(Type.GetType("System." + type)).Invoke(value, null));
+            }
+
+            return result;
         }
 
         #endregion
