@@ -1,5 +1,5 @@
-// Connects to a PLC (the first argument, else 127.0.0.1), stops and starts it, writes a small
-// file and reads it back, writes a variable and reads it back, then disconnects.
+// Connects to a PLC (the first argument, else 127.0.0.1), stops and starts it (printing its state),
+// writes a small file and reads it back, writes a variable and reads it back, then disconnects.
 using System;
 using System.Text;
 using RenbeTo.PlciDotNet;
@@ -10,10 +10,11 @@ plci.Connect(address);
 Console.WriteLine($"Connected to {plci.Address}:{plci.Port}");
 
 var control = plci.GetService<IPlcControlService>();
+var attributes = plci.GetService<IDeviceAttributeService>();
 control.StopPlc();
-Console.WriteLine("PLC stopped");
+Console.WriteLine($"PLC stopped, state: {attributes.GetAttribute<PlcState>(StandardDeviceAttribute.PlcState)}");
 control.StartPlc(StartMode.WarmStart);
-Console.WriteLine("PLC started (warm start)");
+Console.WriteLine($"PLC started (warm start), state: {attributes.GetAttribute<PlcState>(StandardDeviceAttribute.PlcState)}");
 
 var files = plci.GetService<IFileService>();
 byte[] text = Encoding.UTF8.GetBytes("Hello, PLC!");

@@ -803,3 +803,99 @@ void DataAccessServiceDestroySubscription(CPlci *p, void *service, Subscription 
     carray_free(s->names);
     free(s);
 }
+
+/* ---- DeviceAttributeService: a value for every StandardDeviceAttribute code ---- */
+
+enum { ATTRIBUTE_IMAGE_ON_PLC = 0x4008, ATTRIBUTE_PLC_STATE = 0x4E19 };
+
+/* The attributes that keep what is written, with their first values; PlcState and ImageOnPlc
+   follow the control state and the boot project, and refuse writes. */
+static struct { int16_t code; int type; const char *text; uint64_t number; CObject value; } attributes[] = {
+    { 0x0000, T_STRING, "PlciBridge stand-in", 0, { 0 } }, /* Manufacturer */
+    { 0x0001, T_STRING, "Stand-in PLC", 0, { 0 } },        /* ProductName */
+    { 0x0003, T_STRING, "1.0", 0, { 0 } },                 /* HardwareVersion */
+    { 0x0004, T_STRING, "1.0.0", 0, { 0 } },               /* FirmwareVersion */
+    { 0x0005, T_UINT32, NULL, 1 << 20, { 0 } },            /* EClrMaxApplicationDataSize */
+    { 0x0006, T_UINT32, NULL, 1 << 16, { 0 } },            /* EClrMaxApplicationRetainDataSize */
+    { 0x0007, T_UINT32, NULL, 1 << 22, { 0 } },            /* EClrMaxApplicationProgramSize */
+    { 0x000b, T_STRING, "1.0", 0, { 0 } },                 /* EClrRuntimeVersion */
+    { 0x000f, T_INT32, NULL, 5, { 0 } },                   /* EClrThreadingPriorityLevel */
+    { 0x4000, T_UINT32, NULL, 1 << 20, { 0 } },            /* EClrFreeApplicationDataSize */
+    { 0x4001, T_UINT32, NULL, 1 << 22, { 0 } },            /* EClrFreeApplicationProgramSize */
+    { 0x4003, T_BOOL, NULL, 0, { 0 } },                    /* SourceOnPlc */
+    { 0x4005, T_UINT32, NULL, 1 << 16, { 0 } },            /* EClrFreeRetainDataSize */
+    { 0x4006, T_STRING, "stand-in-0001", 0, { 0 } },       /* Identity */
+    { 0x400b, T_UINT32, NULL, 0, { 0 } },                  /* EClrMetaCrc */
+    { 0x400d, T_UINT64, NULL, 0, { 0 } },                  /* EClrImageTime */
+    { 0x400e, T_STRING, "BootProject", 0, { 0 } },         /* EClrBootProjName */
+};
+enum { ATTRIBUTE_COUNT = sizeof attributes / sizeof attributes[0] };
+
+static CObject *attribute_find(int16_t code)
+{
+    static int ready;
+    if (!ready) {
+        ready = 1;
+        for (int i = 0; i < ATTRIBUTE_COUNT; i++) {
+            if (attributes[i].text)
+                cobject_set_text(&attributes[i].value, attributes[i].text, (int32_t)strlen(attributes[i].text), ENC_UTF8);
+            else
+                cobject_set(&attributes[i].value, attributes[i].type, &attributes[i].number, sizeof attributes[i].number);
+        }
+    }
+    for (int i = 0; i < ATTRIBUTE_COUNT; i++)
+        if (attributes[i].code == code)
+            return &attributes[i].value;
+    return NULL;
+}
+
+uint8_t DeviceAttributeServiceGetService(const CPlci *p, void **service) { return get_service(p, service); }
+void DeviceAttributeServiceDelete(void *service) { free(service); }
+
+void DeviceAttributeServiceGetAttributes(CPlci *p, void *service, const CArray *codes, CArray *values)
+{
+    (void)service;
+    LOCK_DEVICE;
+    for (uint32_t i = 0; i < CArrayGetSizeInt16(codes); i++) {
+        CObject value = { 0 };
+        int16_t code = CArrayGetElementInt16(codes, i);
+        if (code == ATTRIBUTE_PLC_STATE) {
+            int32_t state = device.state;
+            cobject_set(&value, T_INT32, &state, sizeof state);
+        } else if (code == ATTRIBUTE_IMAGE_ON_PLC) {
+            uint8_t present = device.boot_project != 0;
+            cobject_set(&value, T_BOOL, &present, sizeof present);
+        } else if (attribute_find(code)) {
+            cobject_copy(&value, attribute_find(code));
+        } else {
+            fail(p, PLCI_ERROR, ERR_UNKNOWN_ATTRIBUTE, code);
+            return;
+        }
+        carray_push(values, &value);
+        cobject_clear(&value);
+    }
+}
+
+void DeviceAttributeServiceSetAttributes(CPlci *p, void *service, const CArray *codes, const CArray *values)
+{
+    (void)service;
+    LOCK_DEVICE;
+    uint32_t count = CArrayGetSizeInt16(codes);
+    if (count != CArrayGetSizeCObject(values)) {
+        fail(p, PLCI_ERROR, ERR_VALUE_COUNT, 0);
+        return;
+    }
+    for (uint32_t i = 0; i < count; i++) {
+        int16_t code = CArrayGetElementInt16(codes, i);
+        if (code == ATTRIBUTE_PLC_STATE || code == ATTRIBUTE_IMAGE_ON_PLC) {
+            fail(p, PLCI_ERROR, ERR_READ_ONLY_ATTRIBUTE, code);
+            return;
+        }
+        if (!attribute_find(code)) {
+            fail(p, PLCI_ERROR, ERR_UNKNOWN_ATTRIBUTE, code);
+            return;
+        }
+    }
+    for (uint32_t i = 0; i < count; i++)
+        cobject_copy(attribute_find(CArrayGetElementInt16(codes, i)), carray_elem(values, i));
+}
