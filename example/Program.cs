@@ -1,5 +1,6 @@
 // Connects to a PLC (the first argument, else 127.0.0.1), stops and starts it (printing its state),
-// writes a small file and reads it back, writes a variable and reads it back, then disconnects.
+// writes a small file and reads it back, writes a variable and reads it back, disconnects, then
+// parses a few lines of metadata and prints the elements with their instance paths.
 using System;
 using System.Text;
 using RenbeTo.PlciDotNet;
@@ -32,3 +33,22 @@ Console.WriteLine($"Wrote Main.setpoint = 21.5, read back: {data.ReadVariables(n
 
 plci.Disconnect();
 Console.WriteLine("Disconnected");
+
+using var parser = new MetaDataParser();
+parser.Init(Encoding.UTF8.GetBytes(
+    "resource RES CONFIG\n" +
+    "  program Main MainProgram\n" +
+    "    elementary counter DINT\n" +
+    "    array points Point lower=0 upper=3\n" +
+    "      elementary x REAL\n"));
+Console.WriteLine("Metadata elements and their instance paths:");
+PrintElements(parser.GetMetaRoot());
+
+static void PrintElements(MetaElement element)
+{
+    for (; element != null; element = element.GetNextElement())
+    {
+        Console.WriteLine($"{new string(' ', 2 * (int)element.GetInstancePathDepth())}{element.GetName()}: {element.GetInstancePath()}");
+        PrintElements(element.GetChild());
+    }
+}

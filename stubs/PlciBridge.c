@@ -28,6 +28,7 @@
  *                  elementary of an unknown IEC type (the line)
  *  17 PlciError    metadata: GetMetaRoot before Init
  */
+#define _GNU_SOURCE /* asprintf, strndup */
 #include <arpa/inet.h>
 #include <pthread.h>
 #include <stdint.h>
@@ -899,3 +900,239 @@ void DeviceAttributeServiceSetAttributes(CPlci *p, void *service, const CArray *
     for (uint32_t i = 0; i < count; i++)
         cobject_copy(attribute_find(CArrayGetElementInt16(codes, i)), carray_elem(values, i));
 }
+
+/* ---- MetaDataParser: the element tree of the stand-in's metadata text (DESIGN.md) ---- */
+
+enum { K_RESOURCE, K_TASK, K_PROGRAM, K_STRUCT, K_ARRAY, K_STRING, K_ELEMENTARY, K_COUNT };
+static const char *const kind_names[] = { "resource", "task", "program", "struct", "array", "string", "elementary" };
+static const int kind_types[] = { T_NONE, T_NONE, T_NONE, T_STRUCT, T_ARRAY, T_STRING, T_NONE };
+static const struct { const char *name; int type; } iec_types[] = {
+    { "BOOL", T_BOOL }, { "SINT", T_SBYTE }, { "USINT", T_BYTE }, { "BYTE", T_BYTE },
+    { "INT", T_INT16 }, { "UINT", T_UINT16 }, { "WORD", T_UINT16 }, { "DINT", T_INT32 },
+    { "UDINT", T_UINT32 }, { "DWORD", T_UINT32 }, { "LINT", T_INT64 }, { "ULINT", T_UINT64 },
+    { "LWORD", T_UINT64 }, { "REAL", T_FLOAT }, { "LREAL", T_DOUBLE }, { "CHAR", T_CHAR },
+};
+
+typedef struct MetaElement {
+    int kind, data_type, opc;
+    CString name, type_name, array_type_name, path;
+    uint32_t lower, upper, size, depth, fields;
+    int16_t bit; /* -1 without bit= */
+    struct MetaElement *parent, *child, *prev, *next;
+} MetaElement;
+
+typedef struct { MetaElement *root; int initialized, error, error_line; } MetaDataParser;
+static ErrorData parser_error; /* shared by all parsers */
+
+static int iec_type(const char *name)
+{
+    for (size_t i = 0; i < sizeof iec_types / sizeof iec_types[0]; i++)
+        if (!strcmp(iec_types[i].name, name))
+            return iec_types[i].type;
+    return T_NONE;
+}
+
+static void meta_free(MetaElement *e)
+{
+    while (e) {
+        MetaElement *next = e->next;
+        meta_free(e->child);
+        free(e->name.data);
+        free(e->type_name.data);
+        free(e->array_type_name.data);
+        free(e->path.data);
+        free(e);
+        e = next;
+    }
+}
+
+/* Fills in what depends on the children: the field amount and the data size. An array's
+   element is of an elementary type, a string of size=, or the struct its children form. */
+static void meta_finish(MetaElement *e)
+{
+    uint32_t sum = 0;
+    for (MetaElement *c = e->child; c; c = c->next) {
+        meta_finish(c);
+        sum += c->size;
+        e->fields++;
+    }
+    uint32_t element = type_sizes[iec_type(e->type_name.data)];
+    if (e->kind == K_ELEMENTARY)
+        e->size = element;
+    else if (e->kind == K_STRUCT)
+        e->size = sum;
+    else if (e->kind == K_ARRAY)
+        e->size = (e->upper - e->lower + 1) * (element ? element : e->size ? e->size : sum);
+}
+
+static void set_text(CString *s, const char *text) { cstring_set(s, text, (int32_t)strlen(text)); }
+
+/* Adds the element of one line below the one before it; gives an error code, 0 if none. */
+static int meta_line(MetaDataParser *mp, char *line, MetaElement **last)
+{
+    size_t indent = strspn(line, " ");
+    char *save, *kind = strtok_r(line + indent, " \t\r", &save);
+    if (!kind)
+        return 0; /* a blank line */
+    uint32_t level = (uint32_t)indent / 2;
+    if (indent % 2 || (*last ? level < 1 || level > (*last)->depth + 1 : level != 0))
+        return ERR_META_INDENT;
+    int k = 0;
+    while (k < K_COUNT && strcmp(kind, kind_names[k]))
+        k++;
+    if (k == K_COUNT)
+        return ERR_META_KIND;
+    char *name = strtok_r(NULL, " \t\r", &save), *type = strtok_r(NULL, " \t\r", &save);
+    if (!type)
+        return ERR_META_LINE;
+
+    MetaElement *e = calloc(1, sizeof *e), *parent = *last;
+    while (parent && parent->depth >= level)
+        parent = parent->parent;
+    e->kind = k;
+    e->depth = level;
+    e->bit = -1;
+    e->parent = parent;
+    if (!parent) {
+        mp->root = e;
+    } else {
+        MetaElement **slot = &parent->child;
+        while (*slot) {
+            e->prev = *slot;
+            slot = &(*slot)->next;
+        }
+        *slot = e;
+    }
+    *last = e;
+    set_text(&e->name, name);
+    set_text(&e->type_name, type);
+    set_text(&e->array_type_name, k == K_ARRAY ? type : "");
+    if (!parent || !parent->parent) {
+        set_text(&e->path, parent ? name : "");
+    } else {
+        char *path;
+        int length = asprintf(&path, "%s%s.%s", parent->path.data, parent->kind == K_ARRAY ? "[%i]" : "", name);
+        cstring_set(&e->path, path, length);
+        free(path);
+    }
+
+    int bounds = 0;
+    for (char *option; (option = strtok_r(NULL, " \t\r", &save));) {
+        if (!strcmp(option, "opc"))
+            e->opc = 1;
+        else if (sscanf(option, "lower=%u", &e->lower) == 1)
+            bounds |= 1;
+        else if (sscanf(option, "upper=%u", &e->upper) == 1)
+            bounds |= 2;
+        else if (sscanf(option, "size=%u", &e->size) != 1 && sscanf(option, "bit=%hd", &e->bit) != 1)
+            return ERR_META_LINE;
+    }
+    e->data_type = k == K_ELEMENTARY ? iec_type(type) : kind_types[k];
+    if (k == K_ELEMENTARY && e->data_type == T_NONE)
+        return ERR_META_LINE;
+    if (k == K_ARRAY && (bounds != 3 || e->upper < e->lower))
+        return ERR_META_BOUNDS;
+    return 0;
+}
+
+static int meta_parse(MetaDataParser *mp, const CArray *data)
+{
+    const char *text = data && data->data ? data->data : "", *end = text + CArrayGetSizeByte(data);
+    MetaElement *last = NULL;
+    mp->error_line = 0;
+    for (const char *p = text; p < end;) {
+        const char *eol = memchr(p, '\n', (size_t)(end - p));
+        if (!eol)
+            eol = end;
+        char *line = strndup(p, (size_t)(eol - p));
+        p = eol + 1;
+        mp->error_line++;
+        int error = meta_line(mp, line, &last);
+        free(line);
+        if (error)
+            return error;
+    }
+    if (!mp->root)
+        return ERR_META_EMPTY;
+    meta_finish(mp->root);
+    return 0;
+}
+
+uint8_t MetaDataParserGetObject(MetaDataParser **parser)
+{
+    *parser = calloc(1, sizeof **parser);
+    return *parser != NULL;
+}
+
+void MetaDataParserDeleteObject(MetaDataParser *mp)
+{
+    if (mp) {
+        meta_free(mp->root);
+        free(mp);
+    }
+}
+
+/* Parses the bytes now; GetMetaRoot reports an error, since it resets the error state first. */
+void MetaDataParserInit(MetaDataParser *mp, CArray *const *data)
+{
+    if (!mp)
+        return;
+    meta_free(mp->root);
+    mp->root = NULL;
+    mp->initialized = 1;
+    mp->error = meta_parse(mp, *data);
+    if (mp->error) {
+        meta_free(mp->root);
+        mp->root = NULL;
+    }
+}
+
+MetaElement *MetaDataParserGetMetaRoot(const MetaDataParser *mp)
+{
+    if (!mp || !mp->initialized) {
+        parser_error = (ErrorData){ PLCI_ERROR, ERR_META_NOT_INIT, 0 };
+        return NULL;
+    }
+    if (mp->error) {
+        parser_error = (ErrorData){ PLCI_ERROR, mp->error, mp->error_line };
+        return NULL;
+    }
+    return mp->root;
+}
+
+void MetaDataParserGetLastError(ErrorData *error) { *error = parser_error; }
+void MetaDataParserResetLastError(void) { parser_error = (ErrorData){ 0, 0, 0 }; }
+
+#define META_VALUE(Name, Type, expr)                                                             \
+    Type MetaElement##Name(const MetaElement *e) { return e ? (Type)(expr) : 0; }
+#define META_TEXT(Name, field)                                                                   \
+    void MetaElement##Name(const MetaElement *e, const char **value, int32_t *length)           \
+    {                                                                                            \
+        *value = e ? e->field.data : "";                                                         \
+        *length = e ? e->field.len : 0;                                                          \
+    }
+
+META_VALUE(GetDataType, int32_t, e->data_type)
+META_VALUE(IsString, uint8_t, e->kind == K_STRING)
+META_VALUE(IsStruct, uint8_t, e->kind == K_STRUCT)
+META_VALUE(IsArray, uint8_t, e->kind == K_ARRAY)
+META_VALUE(IsResource, uint8_t, e->kind == K_RESOURCE)
+META_VALUE(IsElementary, uint8_t, e->kind == K_ELEMENTARY)
+META_VALUE(IsValueType, uint8_t, e->kind == K_ELEMENTARY || e->kind == K_STRUCT)
+META_VALUE(IsProgram, uint8_t, e->kind == K_PROGRAM)
+META_VALUE(IsTask, uint8_t, e->kind == K_TASK)
+META_VALUE(IsOPC, uint8_t, e->opc)
+META_VALUE(GetLowerBound, uint32_t, e->lower)
+META_VALUE(GetUpperBound, uint32_t, e->upper)
+META_VALUE(GetDataSize, uint32_t, e->size)
+META_VALUE(GetBitPosition, int16_t, e->bit)
+META_VALUE(GetInstancePathDepth, uint32_t, e->depth)
+META_VALUE(GetFieldAmount, uint32_t, e->fields)
+META_VALUE(GetParent, const MetaElement *, e->parent)
+META_VALUE(GetChild, const MetaElement *, e->child)
+META_VALUE(GetPreviousElement, const MetaElement *, e->prev)
+META_VALUE(GetNextElement, const MetaElement *, e->next)
+META_TEXT(GetInstancePath, path)
+META_TEXT(GetName, name)
+META_TEXT(GetTypeName, type_name)
+META_TEXT(GetArrayTypeName, array_type_name)
