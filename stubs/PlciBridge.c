@@ -5,7 +5,7 @@
  * here. Its container parts (CString, CArray, CObject, the metadata parser) do the real work;
  * the PLC is a plain in-process device, one per process, behind one mutex, that keeps its
  * state (run state, boot project, files, variables, subscriptions, attributes) and computes
- * every answer from it. See ../shared/DESIGN.md for the contract.
+ * every answer from it.
  *
  * Error sources (ErrorSource in PlciException.cs): 0 PlciError, 1 StdComError, 2 FileError.
  * Error codes, one for each error case (AddCode in brackets):
@@ -105,7 +105,8 @@ typedef struct CObject { int type, encoding; unsigned char value[8]; CString tex
 static void cobject_copy(CObject *dst, const CObject *src);
 static void cobject_clear(CObject *o);
 
-/* Arrays of CString hold T_STRING pointers; arrays of CObject count as arrays of structs. */
+/* Arrays of strings hold CString pointers, arrays of CObject (counted as arrays of structs)
+   CObject pointers. */
 static size_t elem_size(int kind)
 {
     return kind == T_STRING || kind == T_STRUCT ? sizeof(void *) : type_sizes[kind];
@@ -189,7 +190,8 @@ static CArray *carray_copy(const CArray *src)
     void CArrayDisposeInstance##Name(CArray *a) { carray_free(a); }                              \
     uint32_t CArrayGetSize##Name(const CArray *a) { return a ? a->count : 0; }
 
-/* Numbers up to 32 bits come back as the result, 64-bit and floating ones through a pointer. */
+/* Integers up to 32 bits come back as the result, 64-bit and floating-point values through a
+   pointer. */
 #define CARRAY_VALUE(Name, KIND, CType)                                                          \
     CARRAY_COMMON(Name, KIND)                                                                    \
     int32_t CArrayPushBack##Name(CArray *a, const CType *v) { return carray_push(a, v); }        \
@@ -751,7 +753,7 @@ void DataAccessServiceWriteVariables(CPlci *p, void *service, const CArray *name
         fail(p, PLCI_ERROR, ERR_VALUE_COUNT, 0);
         return;
     }
-    for (uint32_t i = 0; i < names->count; i++) {
+    for (uint32_t i = 0; i < CArrayGetSizeCString(names); i++) {
         Variable **v = variable_find(name_at(names, i));
         if (!*v) {
             *v = calloc(1, sizeof **v);
