@@ -47,6 +47,8 @@ namespace RenbeTo.PlciDotNet.Tests
 
             using var byString = new Plci();
             Assert.Throws<PlciException>(() => byString.Connect(null, "127.0.0.1:41100"));
+
+            Assert.Throws<PlciException>(() => new FileService().OpenRead("no connection"));
         }
     }
 }
