@@ -196,7 +196,7 @@ namespace RenbeTo.PlciDotNet
                         this.Port = port;
                         this.Timeout = timeout;
                         // The original string is sent as UTF-8 bytes, not the parsed Address.
-                        if (!CPlciConnect(this.PlcIntPtr, Encoding.UTF8.GetBytes(address), this.Port, this.Timeout))
+                        if (!CPlciConnect(this.PlcIntPtr, Encoding.UTF8.GetBytes(address + "\0"), this.Port, this.Timeout))
                         {
                             // A failed connect raises an exception built from the native error
                             // state.
@@ -228,7 +228,7 @@ namespace RenbeTo.PlciDotNet
                         this.Timeout = 2000;
                         if (!CPlciConnect(
                                 this.PlcIntPtr,
-                                Encoding.UTF8.GetBytes(address),
+                                Encoding.UTF8.GetBytes(address + "\0"),
                                 this.Port,
                                 this.Timeout))
                         {
