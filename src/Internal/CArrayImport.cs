@@ -61,7 +61,6 @@ namespace RenbeTo.PlciDotNet.Internal
     public static extern bool CArrayPushBackChar(IntPtr objPtr, ref char value);
 
     [DllImport("PlciBridge.dll", EntryPoint = "CArrayGetElementChar", CharSet = CharSet.Auto)]
-    [return: MarshalAs(UnmanagedType.I1)]
     public static extern char CArrayGetElementChar(IntPtr objPtr, UInt32 position);
     #endregion
 
