@@ -385,7 +385,7 @@ namespace RenbeTo.PlciDotNet
           // Searching resumes at the inserted slot, which cannot match the old marker, so each
           // marker is handled once. When no match is left, IndexOf returns -1 and the loop ends.
           index = inputString.IndexOf(PlaceHolderOld, index, StringComparison.Ordinal);
-          if (index <= 0)
+          if (index < 0)
             break;
 
           inputString = inputString.Remove(index, PlaceHolderOld.Length);
