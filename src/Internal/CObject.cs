@@ -1068,7 +1068,9 @@ namespace RenbeTo.PlciDotNet.Internal
                         SetValue(stroutgs, encoding);
                         break;
                     }
-                // This case matches only a value whose runtime type name is exactly "Object".
+                // These cases match a CObject, or a value whose runtime type name is exactly
+                // "Object".
+                case "CObject":
                 case "Object":
                     {
                         // If the conversion yields null, this object is left unchanged.
