@@ -125,7 +125,9 @@ namespace RenbeTo.PlciDotNet
             // here.
             CArray<byte> tempByteData = new CArray<byte>(metaData);
             IntPtr tempByteArray = tempByteData.ObjectIntPtr;
+            this.ResetLastError();
             MetaDataParserInit(this.metaDataParserPtr, ref tempByteArray);
+            this.CheckAndThrowError();
         }
 
         /// <summary>

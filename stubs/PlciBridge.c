@@ -1074,7 +1074,7 @@ void MetaDataParserDeleteObject(MetaDataParser *mp)
     }
 }
 
-/* Parses the bytes now; GetMetaRoot reports an error, since it resets the error state first. */
+/* Parses the bytes now and reports an error; GetMetaRoot reports it again. */
 void MetaDataParserInit(MetaDataParser *mp, CArray *const *data)
 {
     if (!mp)
@@ -1086,6 +1086,7 @@ void MetaDataParserInit(MetaDataParser *mp, CArray *const *data)
     if (mp->error) {
         meta_free(mp->root);
         mp->root = NULL;
+        parser_error = (ErrorData){ PLCI_ERROR, mp->error, mp->error_line };
     }
 }
 
