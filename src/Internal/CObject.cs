@@ -835,24 +835,24 @@ namespace RenbeTo.PlciDotNet.Internal
                 case "Int64":
                     // The native call writes the result through the reference. The zero start
                     // value is what is returned if the call does not write it.
-                    var text7 = 0L;
-                    CObjectGetValueInt64(ObjectIntPtr, ref text7);
-                    retVal = text7;
+                    var int64Value = 0L;
+                    CObjectGetValueInt64(ObjectIntPtr, ref int64Value);
+                    retVal = int64Value;
                     break;
                 case "UInt64":
-                    var text8 = 0UL;
-                    CObjectGetValueUInt64(ObjectIntPtr, ref text8);
-                    retVal = text8;
+                    var uint64Value = 0UL;
+                    CObjectGetValueUInt64(ObjectIntPtr, ref uint64Value);
+                    retVal = uint64Value;
                     break;
                 case "Single":
-                    var text9 = 0F;
-                    CObjectGetValueFloat(ObjectIntPtr, ref text9);
-                    retVal = text9;
+                    var singleValue = 0F;
+                    CObjectGetValueFloat(ObjectIntPtr, ref singleValue);
+                    retVal = singleValue;
                     break;
                 case "Double":
-                    var text10 = 0.0;
-                    CObjectGetValueDouble(ObjectIntPtr, ref text10);
-                    retVal = text10;
+                    var doubleValue = 0.0;
+                    CObjectGetValueDouble(ObjectIntPtr, ref doubleValue);
+                    retVal = doubleValue;
                     break;
                 case "String":
                     // The encoding is read first because it decides which native getter returns
@@ -876,8 +876,7 @@ namespace RenbeTo.PlciDotNet.Internal
                         // The native side supplies both the buffer pointer and its length in
                         // bytes, so the text does not have to be null-terminated.
                         CObjectGetByteString(ObjectIntPtr, out iptr, out length);
-                        var text11 = GetString(iptr, length, encoding);
-                        retVal = FormatStringEnd(text11);
+                        retVal = FormatStringEnd(GetString(iptr, length, encoding));
                     }
                     break;
                 case "CObject":
@@ -921,7 +920,7 @@ namespace RenbeTo.PlciDotNet.Internal
 
         private string GetString(IntPtr ptr, int length, EncodingType encoding)
         {
-            var text1 = string.Empty;
+            var text = string.Empty;
             // A zero pointer or a length of zero or less yields an empty string, never null.
             if (ptr != IntPtr.Zero && length > 0)
             {
@@ -931,15 +930,15 @@ namespace RenbeTo.PlciDotNet.Internal
                 Marshal.Copy(ptr, destination, 0, length);
                 if (encoding == EncodingType.Utf8)
                 {
-                    text1 = System.Text.Encoding.UTF8.GetString(destination, 0, length);
+                    text = System.Text.Encoding.UTF8.GetString(destination, 0, length);
                                   }
                 else
                 {
-                    text1 = System.Text.Encoding.UTF8.GetString(destination, 0, length);
+                    text = System.Text.Encoding.UTF8.GetString(destination, 0, length);
                 }
             }
 
-            return text1;
+            return text;
         }
 
         private string FormatStringEnd(string data)
@@ -989,8 +988,8 @@ namespace RenbeTo.PlciDotNet.Internal
             {
                 case "Boolean":
                     {
-                        var switchValue = (bool)value;
-                        CObjectSetValueBool(ObjectIntPtr, switchValue);
+                        var boolValue = (bool)value;
+                        CObjectSetValueBool(ObjectIntPtr, boolValue);
                         break;
                     }
                 case "Char":
@@ -1061,11 +1060,11 @@ namespace RenbeTo.PlciDotNet.Internal
                     }
                 case "String":
                     {
-                        var stroutgs = (string)value;
+                        var stringValue = (string)value;
                         // The cast to string makes overload resolution pick the private
                         // SetValue(string, EncodingType). Passing the object instead would call
                         // this method again and recurse without end.
-                        SetValue(stroutgs, encoding);
+                        SetValue(stringValue, encoding);
                         break;
                     }
                 // These cases match a CObject, or a value whose runtime type name is exactly
@@ -1189,86 +1188,86 @@ namespace RenbeTo.PlciDotNet.Internal
                        
                         // The element type named in the case selects the native setter, so the
                         // copied data and the native array type always match.
-                        var cout = Common.GenericListToCArray<Boolean>(data);
-                        CObjectSetArrayBool(ObjectIntPtr, cout.ObjectIntPtr);
+                        var cArray = Common.GenericListToCArray<Boolean>(data);
+                        CObjectSetArrayBool(ObjectIntPtr, cArray.ObjectIntPtr);
                         break;
                     }
                 case "Char":
                     {
-                        var cout = Common.GenericListToCArray<char>(data);
-                        CObjectSetArrayChar(ObjectIntPtr, cout.ObjectIntPtr);
+                        var cArray = Common.GenericListToCArray<char>(data);
+                        CObjectSetArrayChar(ObjectIntPtr, cArray.ObjectIntPtr);
                         break;
                     }
                 case "Byte":
                     {
-                        var cout = Common.GenericListToCArray<Byte>(data);
-                        CObjectSetArrayByte(ObjectIntPtr, cout.ObjectIntPtr);
+                        var cArray = Common.GenericListToCArray<Byte>(data);
+                        CObjectSetArrayByte(ObjectIntPtr, cArray.ObjectIntPtr);
                         break;
                     }
                 case "SByte":
                     {
-                        var cout = Common.GenericListToCArray<sbyte>(data);
-                        CObjectSetArrayInt8(ObjectIntPtr, cout.ObjectIntPtr);
+                        var cArray = Common.GenericListToCArray<sbyte>(data);
+                        CObjectSetArrayInt8(ObjectIntPtr, cArray.ObjectIntPtr);
                         break;
                     }
                 case "Int16":
                     {
-                        var cout = Common.GenericListToCArray<Int16>(data);
-                        CObjectSetArrayInt16(ObjectIntPtr, cout.ObjectIntPtr);
+                        var cArray = Common.GenericListToCArray<Int16>(data);
+                        CObjectSetArrayInt16(ObjectIntPtr, cArray.ObjectIntPtr);
                         break;
                     }
                 case "UInt16":
                     {
-                        var cout = Common.GenericListToCArray<UInt16>(data);
-                        CObjectSetArrayUInt16(ObjectIntPtr, cout.ObjectIntPtr);
+                        var cArray = Common.GenericListToCArray<UInt16>(data);
+                        CObjectSetArrayUInt16(ObjectIntPtr, cArray.ObjectIntPtr);
                         break;
                     }
                 case "Int32":
                     {
-                        var cout = Common.GenericListToCArray<Int32>(data);
-                        CObjectSetArrayInt32(ObjectIntPtr, cout.ObjectIntPtr);
+                        var cArray = Common.GenericListToCArray<Int32>(data);
+                        CObjectSetArrayInt32(ObjectIntPtr, cArray.ObjectIntPtr);
                         break;
                     }
                 case "UInt32":
                     {
-                        var cout = Common.GenericListToCArray<UInt32>(data);
-                        CObjectSetArrayUInt32(ObjectIntPtr, cout.ObjectIntPtr);
+                        var cArray = Common.GenericListToCArray<UInt32>(data);
+                        CObjectSetArrayUInt32(ObjectIntPtr, cArray.ObjectIntPtr);
                         break;
                     }
                 case "Int64":
                     {
-                        var cout = Common.GenericListToCArray<Int64>(data);
-                        CObjectSetArrayInt64(ObjectIntPtr, cout.ObjectIntPtr);
+                        var cArray = Common.GenericListToCArray<Int64>(data);
+                        CObjectSetArrayInt64(ObjectIntPtr, cArray.ObjectIntPtr);
                         break;
                     }
                 case "UInt64":
                     {
-                        var cout = Common.GenericListToCArray<UInt64>(data);
-                        CObjectSetArrayUInt64(ObjectIntPtr, cout.ObjectIntPtr);
+                        var cArray = Common.GenericListToCArray<UInt64>(data);
+                        CObjectSetArrayUInt64(ObjectIntPtr, cArray.ObjectIntPtr);
                         break;
                     }
                 case "Single":
                     {
-                        var cout = Common.GenericListToCArray<float>(data);
-                        CObjectSetArrayFloat(ObjectIntPtr, cout.ObjectIntPtr);
+                        var cArray = Common.GenericListToCArray<float>(data);
+                        CObjectSetArrayFloat(ObjectIntPtr, cArray.ObjectIntPtr);
                         break;
                     }
                 case "Double":
                     {
-                        var cout = Common.GenericListToCArray<double>(data);
-                        CObjectSetArrayDouble(ObjectIntPtr, cout.ObjectIntPtr);
+                        var cArray = Common.GenericListToCArray<double>(data);
+                        CObjectSetArrayDouble(ObjectIntPtr, cArray.ObjectIntPtr);
                         break;
                     }
                 case "String":
                     {
-                        var cout = Common.GenericListToCArray<string>(data);
-                        CObjectSetArrayString(ObjectIntPtr, cout.ObjectIntPtr);
+                        var cArray = Common.GenericListToCArray<string>(data);
+                        CObjectSetArrayString(ObjectIntPtr, cArray.ObjectIntPtr);
                         break;
                     }
                 case "CObject":
                     {
-                        var cout = Common.GenericListToCArray<CObject>(data);
-                        CObjectSetArrayCObject(ObjectIntPtr, cout.ObjectIntPtr);
+                        var cArray = Common.GenericListToCArray<CObject>(data);
+                        CObjectSetArrayCObject(ObjectIntPtr, cArray.ObjectIntPtr);
                         break;
                     }
                 default:
@@ -1292,7 +1291,7 @@ namespace RenbeTo.PlciDotNet.Internal
         {
             Common.ThrowExceptionIfPointerZero(ObjectIntPtr, "CObject");
           
-            IntPtr textary;
+            IntPtr arrayPtr;
 
             // Only these element names are accepted. Any other T, including Char, reaches the
             // default case and throws PlciException.
@@ -1300,67 +1299,67 @@ namespace RenbeTo.PlciDotNet.Internal
             {
                 case "Boolean":
                     {
-                        textary = CObjectGetArrayBool(ObjectIntPtr);
+                        arrayPtr = CObjectGetArrayBool(ObjectIntPtr);
                         break;
                     }
                 case "Byte":
                     {
-                        textary = CObjectGetArrayByte(ObjectIntPtr);
+                        arrayPtr = CObjectGetArrayByte(ObjectIntPtr);
                         break;
                     }
                 case "SByte":
                     {
-                        textary = CObjectGetArrayInt8(ObjectIntPtr);
+                        arrayPtr = CObjectGetArrayInt8(ObjectIntPtr);
                             break;
                     }
                 case "Int16":
                     {
-                        textary = CObjectGetArrayInt16(ObjectIntPtr);
+                        arrayPtr = CObjectGetArrayInt16(ObjectIntPtr);
                             break;
                     }
                 case "UInt16":
                     {
-                        textary = CObjectGetArrayUInt16(ObjectIntPtr);
+                        arrayPtr = CObjectGetArrayUInt16(ObjectIntPtr);
                             break;
                     }
                 case "Int32":
                     {
-                        textary = CObjectGetArrayInt32(ObjectIntPtr);
+                        arrayPtr = CObjectGetArrayInt32(ObjectIntPtr);
                             break;
                     }
                 case "UInt32":
                     {
-                        textary = CObjectGetArrayUInt32(ObjectIntPtr);
+                        arrayPtr = CObjectGetArrayUInt32(ObjectIntPtr);
                             break;
                     }
                 case "Int64":
                     {
-                        textary = CObjectGetArrayInt64(ObjectIntPtr);
+                        arrayPtr = CObjectGetArrayInt64(ObjectIntPtr);
                             break;
                     }
                 case "UInt64":
                     {
-                        textary = CObjectGetArrayUInt64(ObjectIntPtr);
+                        arrayPtr = CObjectGetArrayUInt64(ObjectIntPtr);
                             break;
                     }
                 case "Single":
                     {
-                        textary = CObjectGetArrayFloat(ObjectIntPtr);
+                        arrayPtr = CObjectGetArrayFloat(ObjectIntPtr);
                             break;
                     }
                 case "Double":
                     {
-                        textary = CObjectGetArrayDouble(ObjectIntPtr);
+                        arrayPtr = CObjectGetArrayDouble(ObjectIntPtr);
                             break;
                     }
                 case "String":
                     {
-                        textary = CObjectGetArrayString(ObjectIntPtr);
+                        arrayPtr = CObjectGetArrayString(ObjectIntPtr);
                             break;
                     }
                 case "CObject":
                     {
-                        textary = CObjectGetArrayCObject(ObjectIntPtr);
+                        arrayPtr = CObjectGetArrayCObject(ObjectIntPtr);
                             break;
                     }
                 default:
@@ -1372,7 +1371,7 @@ namespace RenbeTo.PlciDotNet.Internal
            
                 // The native array pointer returned for T is wrapped and then copied into a
                 // managed list.
-                CArray<T> arr = new CArray<T>(textary, true);
+                CArray<T> arr = new CArray<T>(arrayPtr, true);
                 return arr.CArrayToIList();
         }
         #endregion
