@@ -159,8 +159,7 @@ namespace RenbeTo.PlciDotNet
 
     public MetaElementType GetDataType()
     {
-      MetaElementType ret = MetaElementGetDataType(this.metaElementPtr);
-      return (ret);
+      return MetaElementGetDataType(this.metaElementPtr);
     }
 
     /// <summary>
@@ -175,8 +174,7 @@ namespace RenbeTo.PlciDotNet
       MetaElementGetInstancePath(this.metaElementPtr, out tmpValue, out length);
       byte[] tmpArray = new byte[length];
       Marshal.Copy(tmpValue, tmpArray, 0, length);
-      var outputString = Encoding.UTF8.GetString(tmpArray, 0, length);
-      return ReplaceCppPlaceHolder(outputString);
+      return ReplaceCppPlaceHolder(Encoding.UTF8.GetString(tmpArray, 0, length));
     }
 
     /// <summary>
@@ -235,14 +233,12 @@ namespace RenbeTo.PlciDotNet
 
     public UInt32 GetFieldAmount()
     {
-      UInt32 ret = MetaElementGetFieldAmount(this.metaElementPtr);
-      return (ret);
+      return MetaElementGetFieldAmount(this.metaElementPtr);
     }
 
     public UInt32 GetInstancePathDepth()
     {
-      UInt32 ret = MetaElementGetInstancePathDepth(this.metaElementPtr);
-      return (ret);
+      return MetaElementGetInstancePathDepth(this.metaElementPtr);
     }
 
     public string GetTypeName()
@@ -257,8 +253,7 @@ namespace RenbeTo.PlciDotNet
 
     public Int16 GetBitPosition()
     {
-      Int16 ret = MetaElementGetBitPosition(this.metaElementPtr);
-      return (ret);
+      return MetaElementGetBitPosition(this.metaElementPtr);
     }
 
     public string GetArrayTypeName()
@@ -273,74 +268,62 @@ namespace RenbeTo.PlciDotNet
 
     public UInt32 GetDataSize()
     {
-      UInt32 ret = MetaElementGetDataSize(this.metaElementPtr);
-      return (ret);
+      return MetaElementGetDataSize(this.metaElementPtr);
     }
 
     public UInt32 GetUpperBound()
     {
-      UInt32 ret = MetaElementGetUpperBound(this.metaElementPtr);
-      return (ret);
+      return MetaElementGetUpperBound(this.metaElementPtr);
     }
 
     public UInt32 GetLowerBound()
     {
-      UInt32 ret = MetaElementGetLowerBound(this.metaElementPtr);
-      return (ret);
+      return MetaElementGetLowerBound(this.metaElementPtr);
     }
 
     public bool IsTask()
     {
-      bool ret = MetaElementIsTask(this.metaElementPtr);
-      return (ret);
+      return MetaElementIsTask(this.metaElementPtr);
     }
 
     public bool IsProgram()
     {
-      bool ret = MetaElementIsProgram(this.metaElementPtr);
-      return (ret);
+      return MetaElementIsProgram(this.metaElementPtr);
     }
 
     public bool IsElementary()
     {
-      bool ret = MetaElementIsElementary(this.metaElementPtr);
-      return (ret);
+      return MetaElementIsElementary(this.metaElementPtr);
     }
 
     public bool IsValueType()
     {
-      bool ret = MetaElementIsValueType(this.metaElementPtr);
-      return (ret);
+      return MetaElementIsValueType(this.metaElementPtr);
     }
 
     public bool IsResource()
     {
-      bool ret = MetaElementIsResource(this.metaElementPtr);
-      return (ret);
+      return MetaElementIsResource(this.metaElementPtr);
     }
 
     public bool IsArray()
     {
-      bool ret = MetaElementIsArray(this.metaElementPtr);
-      return (ret);
+      return MetaElementIsArray(this.metaElementPtr);
     }
 
     public bool IsStruct()
     {
-      bool ret = MetaElementIsStruct(this.metaElementPtr);
-      return (ret);
+      return MetaElementIsStruct(this.metaElementPtr);
     }
 
     public bool IsString()
     {
-      bool ret = MetaElementIsString(this.metaElementPtr);
-      return (ret);
+      return MetaElementIsString(this.metaElementPtr);
     }
 
     public bool IsOPC()
     {
-      bool ret = MetaElementIsOPC(this.metaElementPtr);
-      return (ret);
+      return MetaElementIsOPC(this.metaElementPtr);
     }
 
     /// <summary>
