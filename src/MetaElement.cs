@@ -31,99 +31,99 @@ namespace RenbeTo.PlciDotNet
     /// <summary>
     /// Every entry point below takes the raw element pointer held by this instance.
     /// </summary>
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     private static extern MetaElementType MetaElementGetDataType(IntPtr metaElementPtr);
 
     /// <summary>
     /// Returns a pointer to UTF-8 bytes plus their byte count. The text is not read as
     /// null-terminated, and the buffer is not freed on this side.
     /// </summary>
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     private static extern void MetaElementGetInstancePath(IntPtr metaElementPtr, out IntPtr value, out int length);
 
     /// <summary>
     /// bool results are marked I1 because the native side returns a one-byte bool; without it the
     /// marshaller would read a four-byte Win32 BOOL.
     /// </summary>
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.I1)]
     private static extern bool MetaElementIsString(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.I1)]
     private static extern bool MetaElementIsStruct(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.I1)]
     private static extern bool MetaElementIsArray(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.I1)]
     private static extern bool MetaElementIsResource(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.I1)]
     private static extern bool MetaElementIsElementary(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.I1)]
     private static extern bool MetaElementIsValueType(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.I1)]
     private static extern bool MetaElementIsProgram(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.I1)]
     private static extern bool MetaElementIsTask(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.I1)]
     private static extern bool MetaElementIsOPC(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.U4)]
     private static extern uint MetaElementGetLowerBound(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.U4)]
     private static extern uint MetaElementGetUpperBound(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.U4)]
     private static extern uint MetaElementGetDataSize(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     private static extern void MetaElementGetArrayTypeName(IntPtr metaElementPtr, out IntPtr value, out int length);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.I2)]
     private static extern short MetaElementGetBitPosition(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     private static extern void MetaElementGetTypeName(IntPtr metaElementPtr, out IntPtr value, out int length);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.U4)]
     private static extern uint MetaElementGetInstancePathDepth(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     [return: MarshalAs(UnmanagedType.U4)]
     private static extern uint MetaElementGetFieldAmount(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     private static extern void MetaElementGetName(IntPtr metaElementPtr, out IntPtr value, out int length);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     private static extern IntPtr MetaElementGetParent(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     private static extern IntPtr MetaElementGetChild(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     private static extern IntPtr MetaElementGetPreviousElement(IntPtr metaElementPtr);
 
-    [DllImport("PlciBridge.dll")]
+    [DllImport(Plci.NativeDllPath)]
     private static extern IntPtr MetaElementGetNextElement(IntPtr metaElementPtr);
 
     /// <summary>

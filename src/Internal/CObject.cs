@@ -18,14 +18,14 @@ namespace RenbeTo.PlciDotNet.Internal
         /// CObjectCreateInstance - Import function
         /// </summary>
         /// <returns>new InstancePointer</returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectCreateInstance();
 
         /// <summary>
         /// CObjectDisposeInstance - Import function
         /// </summary>
         /// <param name="objPtr"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectDisposeInstance(IntPtr objPtr);
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         [return: MarshalAs(UnmanagedType.I1)]
         private static extern bool CObjectIsElementary(IntPtr objPtr);
 
@@ -42,7 +42,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         [return: MarshalAs(UnmanagedType.I1)]
         private static extern bool CObjectIsString(IntPtr objPtr);
 
@@ -51,7 +51,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         [return: MarshalAs(UnmanagedType.I1)]
         private static extern bool CObjectIsValueType(IntPtr objPtr);
 
@@ -60,7 +60,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         [return: MarshalAs(UnmanagedType.I1)]
         private static extern bool CObjectIsArray(IntPtr objPtr);
 
@@ -69,7 +69,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         [return: MarshalAs(UnmanagedType.I1)]
         private static extern bool CObjectIsElementaryArray(IntPtr objPtr);
 
@@ -78,7 +78,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         [return: MarshalAs(UnmanagedType.I1)]
         private static extern bool CObjectIsStringArray(IntPtr objPtr);
 
@@ -87,7 +87,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         [return: MarshalAs(UnmanagedType.I1)]
         private static extern bool CObjectIsStringPtrArray(IntPtr objPtr);
 
@@ -96,7 +96,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern int CObjectGetType(IntPtr objPtr);
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern int CObjectGetArrayType(IntPtr objPtr);
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectSetValueBool(IntPtr objPtr, bool value);
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll",CharSet=CharSet.Auto)]
+        [DllImport(Plci.NativeDllPath,CharSet=CharSet.Auto)]
         private static extern void CObjectSetValueChar(IntPtr objPtr, char value);
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectSetValueByte(IntPtr objPtr, byte value);
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectSetValueInt8(IntPtr objPtr, sbyte value);
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectSetValueInt16(IntPtr objPtr, short value);
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectSetValueUInt16(IntPtr objPtr, ushort value);
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectSetValueInt32(IntPtr objPtr, int value);
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectSetValueUInt32(IntPtr objPtr, uint value);
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectSetValueInt64(IntPtr objPtr, long value);
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectSetValueUInt64(IntPtr objPtr, ulong value);
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectSetValueFloat(IntPtr objPtr, float value);
         
         /// <summary>
@@ -200,7 +200,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectSetValueDouble(IntPtr objPtr, double value);
         
         /// <summary>
@@ -210,7 +210,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="value"></param>
         /// <param name="lenght"></param>
         /// <param name="encodingType"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectSetByteString(IntPtr objPtr, byte[] value, Int32 lenght, int encodingType);
 
         /// <summary>
@@ -218,7 +218,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectSetString(IntPtr objPtr, [MarshalAs(UnmanagedType.LPWStr)] string value);
 
         /// <summary>
@@ -226,7 +226,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         [return: MarshalAs(UnmanagedType.I1)]
         private static extern bool CObjectGetValueBool(IntPtr objPtr);
 
@@ -235,7 +235,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll",CharSet = CharSet.Auto)]
+        [DllImport(Plci.NativeDllPath,CharSet = CharSet.Auto)]
         private static extern char CObjectGetValueChar(IntPtr objPtr);
 
         /// <summary>
@@ -243,7 +243,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern byte CObjectGetValueByte(IntPtr objPtr);
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern sbyte CObjectGetValueInt8(IntPtr objPtr);
 
         /// <summary>
@@ -259,7 +259,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern short CObjectGetValueInt16(IntPtr objPtr);
 
         /// <summary>
@@ -267,7 +267,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern ushort CObjectGetValueUInt16(IntPtr objPtr);
 
         /// <summary>
@@ -275,7 +275,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern int CObjectGetValueInt32(IntPtr objPtr);
 
         /// <summary>
@@ -283,7 +283,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern uint CObjectGetValueUInt32(IntPtr objPtr);
 
         /// <summary>
@@ -291,7 +291,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectGetValueInt64(IntPtr objPtr, ref long value);
 
         /// <summary>
@@ -299,7 +299,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectGetValueUInt64(IntPtr objPtr, ref ulong value);
 
         /// <summary>
@@ -307,7 +307,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectGetValueFloat(IntPtr objPtr, ref float value);
 
         /// <summary>
@@ -315,7 +315,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectGetValueDouble(IntPtr objPtr, ref double value);
 
         /// <summary>
@@ -324,7 +324,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
         /// <param name="length"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectGetByteString(IntPtr objPtr, out IntPtr value, out int length);
 
         /// <summary>
@@ -332,7 +332,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern void CObjectGetString(IntPtr objPtr, out IntPtr value);
 
         /// <summary>
@@ -340,7 +340,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern int CObjectGetEncoding(IntPtr objPtr);
 
         /// <summary>
@@ -348,7 +348,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern int CObjectGetArrayLength(IntPtr objPtr);
 
         /// <summary>
@@ -356,7 +356,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectGetArrayBool(IntPtr objPtr);
 
         /// <summary>
@@ -364,7 +364,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectGetArrayByte(IntPtr objPtr);
 
         /// <summary>
@@ -372,7 +372,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectGetArrayInt8(IntPtr objPtr);
 
         /// <summary>
@@ -380,7 +380,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectGetArrayInt16(IntPtr objPtr);
 
         /// <summary>
@@ -388,7 +388,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectGetArrayUInt16(IntPtr objPtr);
 
         /// <summary>
@@ -396,7 +396,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectGetArrayInt32(IntPtr objPtr);
 
         /// <summary>
@@ -404,7 +404,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectGetArrayUInt32(IntPtr objPtr);
 
         /// <summary>
@@ -412,7 +412,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectGetArrayInt64(IntPtr objPtr);
 
         /// <summary>
@@ -420,7 +420,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectGetArrayUInt64(IntPtr objPtr);
 
         /// <summary>
@@ -428,7 +428,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectGetArrayFloat(IntPtr objPtr);
 
         /// <summary>
@@ -436,7 +436,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectGetArrayDouble(IntPtr objPtr);
 
         /// <summary>
@@ -444,7 +444,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectGetArrayString(IntPtr objPtr);
 
         /// <summary>
@@ -452,7 +452,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectGetArrayCObject(IntPtr objPtr);
 
         /// <summary>
@@ -461,7 +461,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectSetArrayBool(IntPtr objPtr, IntPtr data);
 
         /// <summary>
@@ -470,7 +470,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll",CharSet = CharSet.Auto)]
+        [DllImport(Plci.NativeDllPath,CharSet = CharSet.Auto)]
         private static extern IntPtr CObjectSetArrayChar(IntPtr objPtr, IntPtr data);
 
         /// <summary>
@@ -479,7 +479,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectSetArrayByte(IntPtr objPtr, IntPtr data);
 
         /// <summary>
@@ -488,7 +488,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectSetArrayInt8(IntPtr objPtr, IntPtr data);
 
         /// <summary>
@@ -497,7 +497,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectSetArrayInt16(IntPtr objPtr, IntPtr data);
 
         /// <summary>
@@ -506,7 +506,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectSetArrayUInt16(IntPtr objPtr, IntPtr data);
 
         /// <summary>
@@ -515,7 +515,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectSetArrayInt32(IntPtr objPtr, IntPtr data);
 
         /// <summary>
@@ -524,7 +524,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectSetArrayUInt32(IntPtr objPtr, IntPtr data);
 
         /// <summary>
@@ -533,7 +533,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectSetArrayInt64(IntPtr objPtr, IntPtr data);
 
         /// <summary>
@@ -542,7 +542,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectSetArrayUInt64(IntPtr objPtr, IntPtr data);
 
         /// <summary>
@@ -551,7 +551,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectSetArrayFloat(IntPtr objPtr, IntPtr data);
 
         /// <summary>
@@ -560,7 +560,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectSetArrayDouble(IntPtr objPtr, IntPtr data);
 
         /// <summary>
@@ -569,7 +569,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectSetArrayString(IntPtr objPtr, IntPtr data);
 
         /// <summary>
@@ -578,7 +578,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// <param name="objPtr"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        [DllImport("PlciBridge.dll")]
+        [DllImport(Plci.NativeDllPath)]
         private static extern IntPtr CObjectSetArrayCObject(IntPtr objPtr, IntPtr data);
 
         #endregion
