@@ -187,7 +187,7 @@ namespace RenbeTo.PlciDotNet.Internal
         {
             get
             {
-                return this.CArrayGetSizeCObject();
+                return this.GetNativeSize();
             }
         }
 
@@ -544,7 +544,7 @@ namespace RenbeTo.PlciDotNet.Internal
         private static nint GetObjectPointer()
         {
             // This list of type names must match the lists in Add, GetElement,
-            // CArrayGetSizeCObject and DisposeNativeResources. A type added in one place but not
+            // GetNativeSize and DisposeNativeResources. A type added in one place but not
             // the others would be created but not sized, read or freed.
             switch (typeof(T).Name)
             {
@@ -587,7 +587,7 @@ namespace RenbeTo.PlciDotNet.Internal
         /// Gets CArray ElementCount.
         /// </summary>
         /// <returns>Returns the size of CArray.</returns>
-        private int CArrayGetSizeCObject()
+        private int GetNativeSize()
         {
             // The count is narrowed to int, so every caller can use it as a List capacity and a
             // loop bound.
