@@ -102,9 +102,9 @@ namespace RenbeTo.PlciDotNet.Internal
             // => fill elements into CArray
             foreach (string element in array)
             {
-                // The cast sends each string to Add(object), which requires T to be exactly string
-                // and throws otherwise.
-                this.Add((object)element);
+                // Each string goes to Add(object), which requires T to be exactly string and
+                // throws otherwise.
+                this.Add(element);
             }
         }
 
