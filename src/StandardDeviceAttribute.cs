@@ -27,7 +27,7 @@ namespace RenbeTo.PlciDotNet
     EClrFreeApplicationProgramSize          = 0x4001,
     SourceOnPlc                             = 0x4003,
     EClrFreeRetainDataSize                  = 0x4005,
-    Identity                              = (short)0x4006,
+    Identity                                = 0x4006,
     ImageOnPlc                              = 0x4008,
     EClrMetaCrc                             = 0x400b,
     EClrImageTime                           = 0x400d,
