@@ -97,14 +97,14 @@ namespace RenbeTo.PlciDotNet
         /// <param name="serviceHandle">CPlcFileService Dateiservice welcher für die Datenübertragung verwendet werden soll</param>
         /// <param name="fileHandle">FileHandle welcher bei OpenWrite zurück gegeben wurde!</param>
         /// <param name="data">Zeichenarrar unsigned char</param>
-        /// <param name="lenght">Länge des Zeichenarrays (Man kann an dieser Stelle die Länge angeben welche in die Datei geschrieben werden soll. Eine Länge größer als 0 muss angegeben werden wenn man teilstückweise die Datei in das Plc schreiben will.)</param>
+        /// <param name="length">Länge des Zeichenarrays (Man kann an dieser Stelle die Länge angeben welche in die Datei geschrieben werden soll. Eine Länge größer als 0 muss angegeben werden wenn man teilstückweise die Datei in das Plc schreiben will.)</param>
         [DllImport(Plci.NativeDllPath, EntryPoint = "FileServiceWrite")]
         private static extern void FileServiceWrite(
             IntPtr plcHandle,
             IntPtr serviceHandle,
             int fileHandle,
             byte[] data,
-            int lenght);
+            int length);
 
         /// <summary>
         /// Schließt eine vorher geöffnete Datei

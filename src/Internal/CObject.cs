@@ -208,10 +208,10 @@ namespace RenbeTo.PlciDotNet.Internal
         /// </summary>
         /// <param name="objPtr"></param>
         /// <param name="value"></param>
-        /// <param name="lenght"></param>
+        /// <param name="length"></param>
         /// <param name="encodingType"></param>
         [DllImport(Plci.NativeDllPath)]
-        private static extern void CObjectSetByteString(IntPtr objPtr, byte[] value, Int32 lenght, int encodingType);
+        private static extern void CObjectSetByteString(IntPtr objPtr, byte[] value, Int32 length, int encodingType);
 
         /// <summary>
         /// CObjectSetString - Import function
@@ -1124,7 +1124,7 @@ namespace RenbeTo.PlciDotNet.Internal
         #region ArrayLength method
 
         /// <summary>
-        /// Returns the lenght of the underlying array
+        /// Returns the length of the underlying array
         /// </summary>
         /// <returns>length</returns>
         public int GetArrayLength()
