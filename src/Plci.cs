@@ -360,11 +360,11 @@ namespace RenbeTo.PlciDotNet
                     {
                         // The assembly is loaded by the simple name PlciDotNet. If that name
                         // changes, the load fails and the catch below returns null.
-                        Assembly ass = Assembly.Load("PlciDotNet");
+                        Assembly assembly = Assembly.Load("PlciDotNet");
                         // This takes the first class that implements T, so T is expected to be an
                         // interface; for example, IFileService gives FileService. If no class
                         // matches, First throws and the result is null.
-                        Type t = ass.GetTypes()
+                        Type t = assembly.GetTypes()
                                 .First(
                                     m =>
                                     m.IsClass
