@@ -190,7 +190,6 @@ namespace RenbeTo.PlciDotNet.Internal
     /// returning it. Pass a variable and read it after the call.
     /// </summary>
     [DllImport(Plci.NativeDllPath)]
-    [return: MarshalAs(UnmanagedType.I8)]
     public static extern void CArrayGetElementInt64(IntPtr objPtr, UInt32 position, ref Int64 value);
     #endregion
 
@@ -208,7 +207,6 @@ namespace RenbeTo.PlciDotNet.Internal
     public static extern bool CArrayPushBackUInt64(IntPtr objPtr, ref UInt64 value);
 
     [DllImport(Plci.NativeDllPath)]
-    [return: MarshalAs(UnmanagedType.U8)]
     public static extern void CArrayGetElementUInt64(IntPtr objPtr, UInt32 position, ref UInt64 value);
     #endregion
 
@@ -229,7 +227,6 @@ namespace RenbeTo.PlciDotNet.Internal
     /// Float and double come back the same way, through the ref argument.
     /// </summary>
     [DllImport(Plci.NativeDllPath)]
-    [return: MarshalAs(UnmanagedType.R4)]
     public static extern void CArrayGetElementFloat(IntPtr objPtr, UInt32 position, ref float value);
     #endregion
 
@@ -247,7 +244,6 @@ namespace RenbeTo.PlciDotNet.Internal
     public static extern bool CArrayPushBackDouble(IntPtr objPtr, ref double value);
 
     [DllImport(Plci.NativeDllPath)]
-    [return: MarshalAs(UnmanagedType.R8)]
     public static extern void CArrayGetElementDouble(IntPtr objPtr, UInt32 position, ref double value);
     #endregion
 
